@@ -11,7 +11,7 @@ namespace GreenCalibrator
         static long totalRed;
         static long totalGreen;
         static long totalBlue;
-        static int pixelCount;
+        static long pixelCount;
 
         static long aveRed;
         static long aveGreen;
@@ -26,52 +26,54 @@ namespace GreenCalibrator
 
             if (File.Exists(getFileBank + fileName))
             {
-                Bitmap imgInput = new Bitmap(getFileBank + fileName);
-                int W = imgInput.Width;
-                int H = imgInput.Height;
-                Bitmap imgOutput = new Bitmap(W, H);
-
-                for (int x = 0; x < W; x++)
+                using (Bitmap imgInput = new Bitmap(getFileBank + fileName))
+                using (Bitmap imgOutput = new Bitmap(imgInput.Width, imgInput.Height))
                 {
-                    for (int y = 0; y < H; y++)
+                    int W = imgInput.Width;
+                    int H = imgInput.Height;
+
+                    for (int x = 0; x < W; x++)
                     {
-                        pixelCount++;
-                        Color pixel01 = imgInput.GetPixel(x, y);
-                        // The grey value comes from green only. Red and blue are used only in the
-                        // totals.
-                        Color pixel02 = Color.FromArgb(pixel01.G, pixel01.G, pixel01.G);
+                        for (int y = 0; y < H; y++)
+                        {
+                            pixelCount++;
+                            Color pixel01 = imgInput.GetPixel(x, y);
+                            // The grey value comes from green only. Red and blue are used only in the
+                            // totals.
+                            Color pixel02 = Color.FromArgb(pixel01.G, pixel01.G, pixel01.G);
 
-                        imgOutput.SetPixel(x, y, pixel02);
+                            imgOutput.SetPixel(x, y, pixel02);
 
-                        totalRed += pixel01.R;
-                        totalGreen += pixel01.G;
-                        totalBlue += pixel01.B;
+                            totalRed += pixel01.R;
+                            totalGreen += pixel01.G;
+                            totalBlue += pixel01.B;
+                        }
                     }
-                }
 
-                imgOutput.Save(fillFileBank + fileName, ImageFormat.Png);
+                    imgOutput.Save(fillFileBank + fileName, ImageFormat.Png);
                 
-                // The totals and pixelCount carry over from earlier files, so this is the running
-                // average over every image read so far, not just this one. For example, a 2×2
-                // image with red 100 after a 2×2 image with red 200 gives red 150.
-                aveRed = totalRed / pixelCount;
-                aveGreen = totalGreen / pixelCount;
-                aveBlue = totalBlue / pixelCount;
+                    // The totals and pixelCount carry over from earlier files, so this is the running
+                    // average over every image read so far, not just this one. For example, a 2×2
+                    // image with red 100 after a 2×2 image with red 200 gives red 150.
+                    aveRed = totalRed / pixelCount;
+                    aveGreen = totalGreen / pixelCount;
+                    aveBlue = totalBlue / pixelCount;
 
-                // Each average is a mean of byte values, so it stays within 0–255 and the int cast
-                // is always valid for FromArgb.
-                Color fillColor = Color.FromArgb((int)aveRed, (int)aveGreen, (int)aveBlue);
+                    // Each average is a mean of byte values, so it stays within 0–255 and the int cast
+                    // is always valid for FromArgb.
+                    Color fillColor = Color.FromArgb((int)aveRed, (int)aveGreen, (int)aveBlue);
 
-                for (int x = 0; x < W; x++)
-                {
-                    for (int y = 0; y < H; y++)
+                    for (int x = 0; x < W; x++)
                     {
-                        // The same bitmap is reused, so the grey copy has to be saved before it is
-                        // overwritten here.
-                        imgOutput.SetPixel(x, y, fillColor);
+                        for (int y = 0; y < H; y++)
+                        {
+                            // The same bitmap is reused, so the grey copy has to be saved before it is
+                            // overwritten here.
+                            imgOutput.SetPixel(x, y, fillColor);
+                        }
                     }
+                    imgOutput.Save(fillMeanBank + fileName, ImageFormat.Png);
                 }
-                imgOutput.Save(fillMeanBank + fileName, ImageFormat.Png);
             }
             else
             {
