@@ -20,13 +20,13 @@ namespace GreenCalibrator
         static void ReadFile(string fileName)
         {
             string currentCD = Directory.GetCurrentDirectory();
-            string getFileBank = $"{currentCD}/fileBank";
-            string fillFileBank = $"{currentCD}/checkedBank";
-            string fillMeanBank = $"{currentCD}/meanColors";
+            string fileBankPath = $"{currentCD}/fileBank";
+            string checkedBankPath = $"{currentCD}/checkedBank";
+            string meanColorsPath = $"{currentCD}/meanColors";
 
-            if (File.Exists(getFileBank + fileName))
+            if (File.Exists(fileBankPath + fileName))
             {
-                using (Bitmap imgInput = new Bitmap(getFileBank + fileName))
+                using (Bitmap imgInput = new Bitmap(fileBankPath + fileName))
                 using (Bitmap imgOutput = new Bitmap(imgInput.Width, imgInput.Height))
                 {
                     int W = imgInput.Width;
@@ -37,20 +37,20 @@ namespace GreenCalibrator
                         for (int y = 0; y < H; y++)
                         {
                             pixelCount++;
-                            Color pixel01 = imgInput.GetPixel(x, y);
+                            Color inputPixel = imgInput.GetPixel(x, y);
                             // The grey value comes from green only. Red and blue are used only in the
                             // totals.
-                            Color pixel02 = Color.FromArgb(pixel01.G, pixel01.G, pixel01.G);
+                            Color greyPixel = Color.FromArgb(inputPixel.G, inputPixel.G, inputPixel.G);
 
-                            imgOutput.SetPixel(x, y, pixel02);
+                            imgOutput.SetPixel(x, y, greyPixel);
 
-                            totalRed += pixel01.R;
-                            totalGreen += pixel01.G;
-                            totalBlue += pixel01.B;
+                            totalRed += inputPixel.R;
+                            totalGreen += inputPixel.G;
+                            totalBlue += inputPixel.B;
                         }
                     }
 
-                    imgOutput.Save(fillFileBank + fileName, ImageFormat.Png);
+                    imgOutput.Save(checkedBankPath + fileName, ImageFormat.Png);
                 
                     // The totals and pixelCount carry over from earlier files, so this is the running
                     // average over every image read so far, not just this one. For example, a 2×2
@@ -72,7 +72,7 @@ namespace GreenCalibrator
                             imgOutput.SetPixel(x, y, fillColor);
                         }
                     }
-                    imgOutput.Save(fillMeanBank + fileName, ImageFormat.Png);
+                    imgOutput.Save(meanColorsPath + fileName, ImageFormat.Png);
                 }
             }
             else
