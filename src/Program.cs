@@ -113,13 +113,13 @@ namespace GreenCalibrator
             }
 
             int counter = 0;
-            float revisedCounter = (float)(100 * counter) / filePaths.Length;
+            float progressPercent = (float)(100 * counter) / filePaths.Length;
             Console.WriteLine("Reading at \"{0}\"\n", currentCD + "\\fileBank");
-            Console.WriteLine("Progress at {0}%", string.Format("{0:00.00}",revisedCounter));
+            Console.WriteLine("Progress at {0}%", string.Format("{0:00.00}",progressPercent));
             foreach (string item in filePaths)
             {
                 counter++;
-                revisedCounter = (float)(100 * counter) / filePaths.Length;
+                progressPercent = (float)(100 * counter) / filePaths.Length;
                 // The cursor moves up past the previous status and progress lines, so each file
                 // overwrites them instead of scrolling.
                 Console.SetCursorPosition(0, Console.CursorTop - 2);
@@ -145,7 +145,7 @@ namespace GreenCalibrator
                 }
                 Console.Write(new string(' ', Console.WindowWidth));
                 Console.SetCursorPosition(0, Console.CursorTop - 1);
-                Console.WriteLine("Progress at {0}%", string.Format("{0:00.00}", revisedCounter));
+                Console.WriteLine("Progress at {0}%", string.Format("{0:00.00}", progressPercent));
             }
 
             // Because the averages are cumulative, the values from the last image read are the
